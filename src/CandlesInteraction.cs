@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CandlesInteraction : StageAwareInteractionBase
+{
+    protected override void PerformInteraction()
+    {
+        GameConroller.Instance.StartCandlesMinigame();
+    }
+}
