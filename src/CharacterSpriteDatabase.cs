@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "VN/Character Sprite Database")]
+public class CharacterSpriteDatabase : SpriteDatabaseBase
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "VN/Frame")]
+public class Frame : ScriptableObject
+{
+    public string CharacterId;
+}
