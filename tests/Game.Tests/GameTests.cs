@@ -281,6 +281,10 @@ public class RoomTests : GameTest
         Play("click books-close");
 
         BooksCanvasController books = Object.FindFirstObjectByType<BooksCanvasController>(FindObjectsInactive.Include);
+        Game.OpenBookCanvas(books, 0, "demons");
+        Game.OpenBookCanvas(books, 1, null);
+        Assert.True(IsOpen("book-page-recipes"));
+        Assert.False(IsOpen("book-page-demons"));
         Game.OpenBookCanvas(books, 0, "spells");
         Game.OpenBookCanvas(books, 5, null);
         Assert.Contains("no book with id 'spells'", output.ToString());
