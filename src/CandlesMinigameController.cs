@@ -7,8 +7,6 @@ public class CandlesMinigameController : MonoBehaviour, IMinigameResettable
 
     [Header("Runtime Debug")]
     [SerializeField]
-    private int litCount;
-    [SerializeField]
     private bool isRunning;
 
     public void StartMinigame()
@@ -24,7 +22,6 @@ public class CandlesMinigameController : MonoBehaviour, IMinigameResettable
 
     public void ResetMinigameState()
     {
-        litCount = 0;
         for (int i = 0; i < candleFlames.Length; i++)
         {
             if (candleFlames[i] != null)
@@ -36,14 +33,13 @@ public class CandlesMinigameController : MonoBehaviour, IMinigameResettable
 
     public void LightCandle(int index)
     {
-        if (!isRunning || index < 0 || index >= candleFlames.Length || candleFlames[index] == null || candleFlames[index].activeSelf)
+        if (!isRunning || index < 0 || index >= candleFlames.Length || candleFlames[index] == null)
         {
             return;
         }
 
         candleFlames[index].SetActive(true);
-        litCount++;
-        if (litCount >= CountValidCandles())
+        if (AreAllCandlesLit())
         {
             isRunning = false;
             if (GameConroller.Instance != null)
@@ -53,16 +49,15 @@ public class CandlesMinigameController : MonoBehaviour, IMinigameResettable
         }
     }
 
-    private int CountValidCandles()
+    private bool AreAllCandlesLit()
     {
-        int valid = 0;
         for (int i = 0; i < candleFlames.Length; i++)
         {
-            if (candleFlames[i] != null)
+            if (candleFlames[i] != null && !candleFlames[i].activeSelf)
             {
-                valid++;
+                return false;
             }
         }
-        return valid;
+        return true;
     }
 }
