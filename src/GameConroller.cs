@@ -426,12 +426,14 @@ public class GameConroller : MonoBehaviour
     {
         if (scenario == null || framesController == null || dialogueCanvas == null)
         {
+            CloseDialogue();
             return;
         }
 
         if (scenario.Frames == null || scenario.Frames.Count == 0)
         {
             Debug.LogWarning("GameConroller: scenario '" + scenario.name + "' has no frames. Dialogue skipped.", this);
+            CloseDialogue();
             return;
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using Drawing;
 using TMPro;
 using UnityEngine;
@@ -74,6 +75,24 @@ public class DialogueTests : GameTest
 
         ReadDialogue();
         Assert.Equal(GameStage.DrawPentagram, Game.CurrentStage);
+    }
+
+    [Fact]
+    public void ADialogueWithNoFramesIsSkippedAndTheStageMovesOn()
+    {
+        foreach (string field in new[] { "introGuideClosedScenario", "candlesLitScenario" })
+        {
+            ((Scenario)typeof(GameConroller).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game)).Frames.Clear();
+        }
+
+        Play("click guide");
+        Assert.False(IsOpen("dialogue"));
+        Assert.Equal(GameStage.DrawPentagram, Game.CurrentStage);
+        Game.SetStage(GameStage.LightCandles);
+        Game.SetFlag(GameFlag.WindowCovered, true);
+        Play("click candles-table", "click candle-1", "click candle-2", "click candle-3");
+        Assert.False(IsOpen("dialogue"));
+        Assert.Equal(GameStage.FindSoupIngredients, Game.CurrentStage);
     }
 }
 
