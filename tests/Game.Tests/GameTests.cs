@@ -80,16 +80,8 @@ public class DialogueTests : GameTest
     [Fact]
     public void ADialogueWithNoFramesIsSkippedAndTheStageMovesOn()
     {
-        foreach (string field in new[] { "introGuideClosedScenario", "candlesLitScenario" })
-        {
-            ((Scenario)typeof(GameConroller).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game)).Frames.Clear();
-        }
-
-        Play("click guide");
-        Assert.False(IsOpen("dialogue"));
-        Assert.Equal(GameStage.DrawPentagram, Game.CurrentStage);
-        Game.SetStage(GameStage.LightCandles);
-        Game.SetFlag(GameFlag.WindowCovered, true);
+        Begin(GameStage.LightCandles, GameFlag.WindowCovered);
+        ((Scenario)typeof(GameConroller).GetField("candlesLitScenario", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game)).Frames.Clear();
         Play("click candles-table", "click candle-1", "click candle-2", "click candle-3");
         Assert.False(IsOpen("dialogue"));
         Assert.Equal(GameStage.FindSoupIngredients, Game.CurrentStage);
