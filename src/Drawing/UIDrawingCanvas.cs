@@ -319,13 +319,13 @@ namespace Drawing
                 return cachedBrushOffsets;
             }
 
-            int int32Radius = Mathf.Max(1, radius);
-            int radiusSquared = int32Radius * int32Radius;
-            var offsets = new List<Vector2Int>((int32Radius * 2 + 1) * (int32Radius * 2 + 1));
+            int safeRadius = Mathf.Max(1, radius);
+            int radiusSquared = safeRadius * safeRadius;
+            var offsets = new List<Vector2Int>((safeRadius * 2 + 1) * (safeRadius * 2 + 1));
 
-            for (int dy = -int32Radius; dy <= int32Radius; dy++)
+            for (int dy = -safeRadius; dy <= safeRadius; dy++)
             {
-                for (int dx = -int32Radius; dx <= int32Radius; dx++)
+                for (int dx = -safeRadius; dx <= safeRadius; dx++)
                 {
                     if (dx * dx + dy * dy > radiusSquared)
                     {
@@ -337,7 +337,7 @@ namespace Drawing
             }
 
             cachedBrushOffsets = offsets.ToArray();
-            cachedBrushRadius = int32Radius;
+            cachedBrushRadius = safeRadius;
             return cachedBrushOffsets;
         }
 
