@@ -243,8 +243,8 @@ namespace Drawing
             lastPrecision = precision;
             lastCompletion = completion;
 
-            float wp = Mathf.Max(precisionWeight + contourCoverageWeight, 0.0001f);
-            float weightedScore = (precision * precisionWeight + completion * contourCoverageWeight) / wp;
+            float totalWeight = Mathf.Max(precisionWeight + contourCoverageWeight, 0.0001f);
+            float weightedScore = (precision * precisionWeight + completion * contourCoverageWeight) / totalWeight;
             float completionFactor = Mathf.Lerp(1f, completion, completionInfluence);
             lastAccuracy = weightedScore * completionFactor;
 
