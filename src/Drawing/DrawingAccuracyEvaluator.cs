@@ -623,7 +623,7 @@ namespace Drawing
             preview.filterMode = FilterMode.Point;
             preview.wrapMode = TextureWrapMode.Clamp;
 
-            Color transparent = new Color(0f, 0f, 0f, 0f);
+            Color transparent = Color.clear;
             Color[] pixels = new Color[mask.Length];
             for (int i = 0; i < mask.Length; i++)
             {
